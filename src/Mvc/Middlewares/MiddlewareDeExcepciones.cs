@@ -20,6 +20,14 @@ public class MiddlewareDeExcepciones
         {
             await siguiente(p_contexto);
         }
+        catch (NoPermitidoException v_excepcionDeNoPermitido)
+        {
+            await p_contexto.Response.WriteAsync(GeneraRespuesta403(p_contexto, v_excepcionDeNoPermitido));
+        }
+        catch (NoExisteException v_excepcionDeNoExiste)
+        {
+            await p_contexto.Response.WriteAsync(GeneraRespuesta404(p_contexto, v_excepcionDeNoExiste));
+        }
         catch (DalrazoException v_excepcionDeCasoDeUso) when (v_excepcionDeCasoDeUso.InnerException is null)
         {
             await p_contexto.Response.WriteAsync(GeneraRespuesta400(p_contexto, v_excepcionDeCasoDeUso));

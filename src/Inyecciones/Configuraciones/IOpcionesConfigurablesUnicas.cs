@@ -1,0 +1,9 @@
+namespace Dalrazo.Inyecciones.Configuraciones;
+
+/// <summary>
+/// Options that hold at most one configuration.
+/// </summary>
+public interface IOpcionesConfigurablesUnicas<T>
+{
+    T Configuracion { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace Dalrazo.Inyecciones.Configuraciones;
+
+/// <summary>
+/// Options applied while the services are registered (OpcionesDeInyeccionDe*).
+/// </summary>
+public interface IOpcionesDeInyeccion
+{
+}
