@@ -1,12 +1,17 @@
 using System.Net;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.Loader;
 using System.Text;
 using System.Text.Json;
 
 using Dalrazo.Autenticacion.Configuraciones;
 
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Microsoft.IdentityModel.JsonWebTokens;
 using Microsoft.IdentityModel.Tokens;
 
@@ -30,6 +35,12 @@ public class PruebasDelEjemplo: IClassFixture<WebApplicationFactory<Program>>
     public async Task SirveElArchivoIncrustado()
     {
         Assert.Equal("Hola desde un archivo incrustado.\n", await cliente.GetStringAsync("/hola.txt"));
+        Assert.Equal("Precios del area de ventas.\n", await cliente.GetStringAsync("/Areas/Ventas/precios.txt"));
+
+        // A loaded assembly with a type whose dependency can't be loaded doesn't stop the start.
+        Assembly.Load(Ensamblado("Dependiente", new AssemblyLoadContext(null).LoadFromStream(new MemoryStream(Ensamblado("Dependencia", null))).GetType("Tipo")));
+        using var v_fabrica= new WebApplicationFactory<Program>();
+        Assert.Equal("Hola desde un archivo incrustado.\n", await v_fabrica.CreateClient().GetStringAsync("/hola.txt"));
     }
 
     [Fact]
@@ -43,6 +54,13 @@ public class PruebasDelEjemplo: IClassFixture<WebApplicationFactory<Program>>
     public async Task RequisitosExigenTodos()
     {
         Assert.Equal(HttpStatusCode.Forbidden, await Protegido(Token(null, "leer")));
+
+        // Concurrent requests that need policies not yet registered.
+        var v_nombres= Enumerable.Range(0, 20000).Select(i => $"requisito{i}").ToArray();
+        var v_proveedor= fabrica.Services.GetRequiredService<IAuthorizationPolicyProvider>();
+        await Parallel.ForEachAsync(v_nombres, async (p_nombre, _) => await v_proveedor.GetPolicyAsync(p_nombre));
+        var v_opciones= fabrica.Services.GetRequiredService<IOptions<AuthorizationOptions>>().Value;
+        Assert.All(v_nombres, p_nombre => Assert.NotNull(v_opciones.GetPolicy(p_nombre)));
     }
 
     [Fact]
@@ -95,6 +113,15 @@ public class PruebasDelEjemplo: IClassFixture<WebApplicationFactory<Program>>
         v_fabrica.StartServer();
 
         Assert.Equal("a/b", await v_fabrica.CreateClient().GetStringAsync("/api/eco/a%2Fb"));
+    }
+
+    private static byte[] Ensamblado(string p_nombre, Type? p_base)
+    {
+        var v_ensamblado= new PersistedAssemblyBuilder(new AssemblyName(p_nombre), typeof(object).Assembly);
+        v_ensamblado.DefineDynamicModule(p_nombre).DefineType("Tipo", TypeAttributes.Public, p_base).CreateType();
+        using var v_flujo= new MemoryStream();
+        v_ensamblado.Save(v_flujo);
+        return v_flujo.ToArray();
     }
 
     private async Task<HttpStatusCode> Protegido(string p_token)

@@ -74,7 +74,10 @@ public class OpcionesDeConfiguracionDeArchivosEstaticos: IOpcionesDeConfiguracio
 			// scan below.
 			if( p_cargaEnsamblados ) { AssembliesTools.LoadAllAssemblies(); }
 			
-			var v_tipos = GetAllTypesImplementingInterfaceT<T>( AppDomain.CurrentDomain.GetAssemblies().SelectMany( (s) => s.GetTypes() ) );
+			var v_tipos = GetAllTypesImplementingInterfaceT<T>( AppDomain.CurrentDomain.GetAssemblies().SelectMany( (s) => {
+				// An assembly whose types can't all be loaded gives those that could.
+				try { return s.GetTypes(); } catch( ReflectionTypeLoadException v_ex ) { return v_ex.Types.OfType<Type>(); }
+			} ) );
 
 			UsaFicherosEstaticosIncrustados( p_entorno, v_tipos.ToArray() );
     }
@@ -122,7 +125,7 @@ public class OpcionesDeConfiguracionDeArchivosEstaticos: IOpcionesDeConfiguracio
       var v_rutas =
         from rn in a.GetManifestResourceNames().Where( rnn=>rnn.Contains( ".wwwroot." ) )
         select new
-        { rn, hasArea = rn.Contains( ".Areas." ) };
+        { rn, hasArea = rn[..(rn.LastIndexOf( ".wwwroot." ) + 1)].Contains( ".Areas." ) };
 
       var v_mapeo = v_rutas.Select( e=>new
       { e, root = e.rn.Substring( 0, e.rn.LastIndexOf( ".wwwroot." ) + ".wwwroot.".Length ) } );

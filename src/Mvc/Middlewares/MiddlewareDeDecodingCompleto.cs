@@ -33,7 +33,7 @@ public class MiddlewareDeDecodingCompleto
             {
                 if (v_valor.Value is string v_valorCadena && v_valorCadena.Contains("%2F", StringComparison.OrdinalIgnoreCase))
                 {
-                    p_contexto.Request.RouteValues[v_valor.Key] = HttpUtility.UrlDecode(v_valores[v_valor.Key] as string);
+                    p_contexto.Request.RouteValues[v_valor.Key] = Uri.UnescapeDataString(v_valores[v_valor.Key] as string);
                 }
             }
         }

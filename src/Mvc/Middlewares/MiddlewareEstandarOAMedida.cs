@@ -123,7 +123,7 @@ public class MiddlewareEstandarOAMedida
             .Where(e => e.Item2)
             .OrderBy(c => c.e.RoutePattern.Parameters.Count)
             .ThenBy(c => c.e.Order)
-            .Select(e => (e.e, new RouteValueDictionary(e.v_valor.ToDictionary(p => p.Key, p => HttpUtility.UrlDecode(p.Value as string)))))
+            .Select(e => (e.e, new RouteValueDictionary(e.v_valor.ToDictionary(p => p.Key, p => p.Value is string v_cadena ? Uri.UnescapeDataString(v_cadena) : null))))
             .FirstOrDefault();
     }
 }

@@ -3,6 +3,7 @@ namespace Dalrazo.Mvc.Servicios;
 public class ProveedorDePoliticaDeRequisitos : DefaultAuthorizationPolicyProvider
 {
     private readonly AuthorizationOptions opcionesDeAutorizacion;
+    private readonly SemaphoreSlim cerrojo = new(1, 1);
 
     public ProveedorDePoliticaDeRequisitos(IOptions<AuthorizationOptions> p_opcionesDeAutorizacion) : base(p_opcionesDeAutorizacion)
     {
@@ -11,14 +12,23 @@ public class ProveedorDePoliticaDeRequisitos : DefaultAuthorizationPolicyProvide
 
     public async override Task<AuthorizationPolicy?> GetPolicyAsync(string policyName)
     {
-        AuthorizationPolicy? v_politica = await base.GetPolicyAsync(policyName);
-        if (v_politica is null)
+        // The shared options' policies are read and written by one request at a time.
+        await cerrojo.WaitAsync();
+        try
         {
-            v_politica = new AuthorizationPolicyBuilder()
-                        .AddRequirements(new RequisitoDeAutorizacion(policyName))
-                        .Build();
-            opcionesDeAutorizacion.AddPolicy(policyName, v_politica);
+            AuthorizationPolicy? v_politica = await base.GetPolicyAsync(policyName);
+            if (v_politica is null)
+            {
+                v_politica = new AuthorizationPolicyBuilder()
+                            .AddRequirements(new RequisitoDeAutorizacion(policyName))
+                            .Build();
+                opcionesDeAutorizacion.AddPolicy(policyName, v_politica);
+            }
+            return v_politica;
         }
-        return v_politica;
+        finally
+        {
+            cerrojo.Release();
+        }
     }
 }
