@@ -83,9 +83,9 @@ public class OpcionesDeConfiguracionDeArchivosEstaticos: IOpcionesDeConfiguracio
     }
 
     void UsaFicherosEstaticosIncrustados( IWebHostEnvironment env, params Type[] assemblyTypes ) {
-      var v_lasAplicaciones = assemblyTypes.Select( (t)=>t.Assembly ).Distinct();
+      var v_ensamblados = assemblyTypes.Select( (t)=>t.Assembly ).Distinct();
 
-			var v_lasRutas = v_lasAplicaciones.SelectMany( (a)=> GetFilePathsFromAssembly( a ), (a,a2) => a2 ).Distinct();
+			var v_lasRutas = v_ensamblados.SelectMany( (a)=> GetFilePathsFromAssembly( a ), (a,a2) => a2 ).Distinct();
       
 			RegisterAssembliesStaticFilesFilePaths( env, v_lasRutas.Select( (a) => (a.a, a.rootSubPath) ) );
     }

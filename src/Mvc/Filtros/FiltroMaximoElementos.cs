@@ -17,20 +17,20 @@ public class FiltroMaximoElementos: IActionFilter
 
 		// Only parameters carrying ElementosLimitados are considered; non-controller actions give
 		// null and are skipped.
-		var v_propiedades = (context.ActionDescriptor as ControllerActionDescriptor)?.MethodInfo.GetParameters().Where( p => p.GetCustomAttributes<ElementosLimitadosAttribute>().Any() );
-		if( v_propiedades == null || !v_propiedades.Any() ) return;
+		var v_parametros = (context.ActionDescriptor as ControllerActionDescriptor)?.MethodInfo.GetParameters().Where( p => p.GetCustomAttributes<ElementosLimitadosAttribute>().Any() );
+		if( v_parametros == null || !v_parametros.Any() ) return;
 
-		foreach( var v_propiedad in v_propiedades ) {
-			if( context.ActionArguments.ContainsKey( v_propiedad.Name ) ) {
+		foreach( var v_parametro in v_parametros ) {
+			if( context.ActionArguments.ContainsKey( v_parametro.Name ) ) {
 				// Only int values are capped; any other type or a null argument is left untouched.
-				var v_valor = context.ActionArguments[v_propiedad.Name] as int?;
+				var v_valor = context.ActionArguments[v_parametro.Name] as int?;
 				if( v_valor.HasValue && v_valor.Value > v_maximo ) {
-					context.ActionArguments[v_propiedad.Name] = v_maximo;
+					context.ActionArguments[v_parametro.Name] = v_maximo;
 				}
 			} else {
 				// A marked parameter with no bound argument gets the maximum, so omitting it never
 				// means unlimited.
-				context.ActionArguments[v_propiedad.Name] = v_maximo;
+				context.ActionArguments[v_parametro.Name] = v_maximo;
 			}
 		}
 	}
