@@ -110,7 +110,7 @@ public class OpcionesDeConfiguracionDeArchivosEstaticos: IOpcionesDeConfiguracio
       v_mezclador.Add( env.WebRootFileProvider );
       // Each pair needs an embedded file manifest in its assembly for ManifestEmbeddedFileProvider
       // to be built.
-      v_mezclador.AddRange( filePaths.Select( (t) => new ManifestEmbeddedFileProvider( t.Item1, t.Item2 ) ) );
+      v_mezclador.AddRange( filePaths.Select( (t) => new ManifestEmbeddedFileProvider( t.a, t.rootSubPath ) ) );
 
       env.WebRootFileProvider = new CompositeFileProvider( v_mezclador );
     }
@@ -131,8 +131,7 @@ public class OpcionesDeConfiguracionDeArchivosEstaticos: IOpcionesDeConfiguracio
       { e, root = e.rn.Substring( 0, e.rn.LastIndexOf( ".wwwroot." ) + ".wwwroot.".Length ) } );
 
       return v_mapeo.Select( k=>new
-      { k, rootArea = !k.e.hasArea ? k.root : k.root.Substring( 0, k.root.IndexOf( ".Areas." ) ) } ).Select( m=>new
-      { m, rootSubPath = !m.k.e.hasArea ? "" : m.k.root.Substring( m.k.root.IndexOf( ".Areas." ) ).Replace( '.', '/' ) } ).Select( c=>(a, c.m.k.e.hasArea ? c.rootSubPath[1..^1] : "wwwroot") ).Distinct();
+      { k, rootSubPath = !k.e.hasArea ? "" : k.root.Substring( k.root.IndexOf( ".Areas." ) ).Replace( '.', '/' ) } ).Select( c=>(a, c.k.e.hasArea ? c.rootSubPath[1..^1] : "wwwroot") ).Distinct();
     }
 		internal static class AssembliesTools {
 			public static void LoadAllAssemblies(Boolean includeFramework = false) {

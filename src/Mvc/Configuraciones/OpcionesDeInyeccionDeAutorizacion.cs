@@ -59,7 +59,7 @@ public class OpcionesDeInyeccionDeAutorizacion: Inyecciones.Configuraciones.IOpc
     public void Quita(AutorizacionEstandar p_tipo)
     {
         // Removes every setup of that type.
-        foreach(var configuracion in configuraciones.Where(c => c is Configuracion && (c as Configuracion).Tipo== p_tipo).ToList())
+        foreach(var configuracion in configuraciones.Where(c => c is Configuracion v_configuracion && v_configuracion.Tipo== p_tipo).ToList())
         {
             configuraciones.Remove(configuracion);
         }
