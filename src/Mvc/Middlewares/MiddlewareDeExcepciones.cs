@@ -56,27 +56,27 @@ public class MiddlewareDeExcepciones
 
     private static string GeneraRespuesta400(HttpContext p_contexto, Exception p_excepcion)
     {
-        return GeneraRespuesta(p_contexto, p_excepcion, 400, "Solicitud incorrecta", false);
+        return GeneraRespuesta(p_contexto, p_excepcion, StatusCodes.Status400BadRequest, "Solicitud incorrecta", false);
     }
 
     private static string GeneraRespuesta403(HttpContext p_contexto, NoPermitidoException p_excepcion)
     {
-        return GeneraRespuesta(p_contexto, p_excepcion, 403, "Acceso no permitido", false);
+        return GeneraRespuesta(p_contexto, p_excepcion, StatusCodes.Status403Forbidden, "Acceso no permitido", false);
     }
 
     private static string GeneraRespuesta404(HttpContext p_contexto, NoExisteException p_excepcion)
     {
-        return GeneraRespuesta(p_contexto, p_excepcion, 404, "No encontrado", false);
+        return GeneraRespuesta(p_contexto, p_excepcion, StatusCodes.Status404NotFound, "No encontrado", false);
     }
 
     private static string GeneraRespuesta500(HttpContext p_contexto, Exception p_excepcion)
     {
-        return GeneraRespuesta(p_contexto, p_excepcion, 500, "Error interno del servidor", false);
+        return GeneraRespuesta(p_contexto, p_excepcion, StatusCodes.Status500InternalServerError, "Error interno del servidor", false);
     }
 
     private static string GeneraRespuesta501(HttpContext p_contexto, NotImplementedException p_excepcion)
     {
-        return GeneraRespuesta(p_contexto, p_excepcion, 501, "No implementado", false);
+        return GeneraRespuesta(p_contexto, p_excepcion, StatusCodes.Status501NotImplemented, "No implementado", false);
     }
 
     private static string GeneraRespuesta(HttpContext p_contexto, Exception p_excepcion, int p_codigoDeEstado, string p_descripcion, bool p_mantenObjetoRpta)
